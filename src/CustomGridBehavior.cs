@@ -1,0 +1,33 @@
+namespace MELNORA
+{
+
+    public class CustomGridBehavior : Telerik.WinControls.UI.BaseGridBehavior
+    {
+        private System.Collections.Generic.List<Telerik.WinControls.UI.GridViewRowInfo> selectedRows_Renamed = new System.Collections.Generic.List<Telerik.WinControls.UI.GridViewRowInfo>();
+        public System.Collections.Generic.List<Telerik.WinControls.UI.GridViewRowInfo> SelectedRows
+        {
+            get { return this.selectedRows_Renamed; }
+        }
+
+        public override bool OnMouseDown(System.Windows.Forms.MouseEventArgs e)
+        {
+            // The list is rebuilt on every mouse down and holds only the rows captured at the
+            // latest click.
+            this.selectedRows_Renamed.Clear();
+            if ((System.Windows.Forms.Control.ModifierKeys & System.Windows.Forms.Keys.Control) != 0)
+            {
+                // With Control held, the grid's current selection is captured before the base
+                // handler processes the click, so earlier picks are kept.
+                this.selectedRows_Renamed.AddRange(((Telerik.WinControls.UI.GridBehaviorImpl)this).GridControl.SelectedRows);
+            }
+            else
+            {
+                // Without Control, only the row that was current before the click is recorded.
+                this.selectedRows_Renamed.Add(((Telerik.WinControls.UI.GridBehaviorImpl)this).GridControl.CurrentRow);
+            }
+            
+            return base.OnMouseDown(e);
+        }
+    }
+
+}
