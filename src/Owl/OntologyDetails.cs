@@ -38,6 +38,7 @@ namespace MELNORA.Owl
             NameSpaces.AddNameSpace("xsd", "http://www.w3.org/2001/XMLSchema#");
             NameSpaces.AddNameSpace("skos", "http://www.w3.org/2004/02/skos/core#");
             NameSpaces.AddNameSpace("dc", "http://purl.org/dc/elements/1.1/");
+            SetDocTypesToNameSpaces();
         }
 
         /// <summary>

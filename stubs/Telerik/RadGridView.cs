@@ -95,11 +95,6 @@ namespace Telerik.WinControls.UI
             this.grid = grid;
         }
 
-        public GridViewDataColumn this[string name]
-        {
-            get { return new GridViewDataColumn(grid.Columns[name]); }
-        }
-
         /// <summary>
         /// Moves the column shown at position from to position to; the columns between shift.
         /// </summary>

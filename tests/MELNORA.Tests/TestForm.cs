@@ -1,0 +1,45 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MELNORA.Tests
+{
+    /// <summary>
+    /// The main window, shown, with its messages kept instead of shown in message boxes.
+    /// </summary>
+    public class TestForm : Form1, IDisposable
+    {
+        public List<string> Messages = new List<string>();
+
+        public TestForm()
+        {
+            Show();
+        }
+
+        protected override void ShowMessage(string text)
+        {
+            Messages.Add(text);
+        }
+
+        public new void Dispose()
+        {
+            Close();
+            base.Dispose();
+        }
+
+        public static string TempFile(string name)
+        {
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(folder);
+            return Path.Combine(folder, name);
+        }
+
+        public static string DataFile(string name)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", name);
+        }
+    }
+}
