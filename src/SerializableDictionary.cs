@@ -47,6 +47,8 @@ public class SerializableDictionary<TKey, TValue>
   {
     StringReader srIn = new StringReader(xmlString);
     XmlReader rdrIn = XmlReader.Create(srIn);
+    // Positioned on the <dictionary> element, as XmlSerializer positions the reader.
+    rdrIn.MoveToContent();
     ReadXml(rdrIn);
   }
 
@@ -62,9 +64,8 @@ public class SerializableDictionary<TKey, TValue>
     if (wasEmpty)
       return;
 
-    // This expects a second <dictionary> element inside the one just read. WriteXml writes only
-    // items, so a single level of wrapping is not read back correctly.
-    reader.ReadStartElement("dictionary");
+    // The element just read wraps the items that WriteXml wrote.
+    reader.MoveToContent();
 
     while (reader.NodeType != System.Xml.XmlNodeType.EndElement)
     {

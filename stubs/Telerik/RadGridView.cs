@@ -100,7 +100,16 @@ namespace Telerik.WinControls.UI
         /// </summary>
         public void Move(int from, int to)
         {
-            grid.Columns.Cast<DataGridViewColumn>().First(column => column.DisplayIndex == from).DisplayIndex = to;
+            List<DataGridViewColumn> order = grid.Columns.Cast<DataGridViewColumn>().OrderBy(column => column.DisplayIndex).ToList();
+            DataGridViewColumn moved = order[from];
+            order.RemoveAt(from);
+            order.Insert(to, moved);
+            // Mono renumbers the display indexes after each change, so each column in turn is
+            // sent past the end, which leaves them all in the new order.
+            for (int i = 0; i < order.Count; i++)
+            {
+                order[i].DisplayIndex = order.Count + i;
+            }
         }
 
         /// <summary>
