@@ -296,6 +296,8 @@ namespace MELNORA
             run(() =>
             {
                 Sides[index].DataAccess.DeleteColumn(columnName);
+                // The saved column order then leaves the column out too.
+                ((DataGridView)Sides[index].RadGridView).Columns.Remove(columnName);
                 reloadTable(index);
             });
         }

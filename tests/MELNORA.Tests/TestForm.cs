@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -13,6 +14,19 @@ namespace MELNORA.Tests
     public class TestForm : Form1, IDisposable
     {
         public List<string> Messages = new List<string>();
+
+        /// <summary>
+        /// The program finds Reasoner/HermiT.jar by adding to its base directory, which ends with
+        /// a separator when the program runs but not in the tests' AppDomain on Mono.
+        /// </summary>
+        static TestForm()
+        {
+            if (!AppDomain.CurrentDomain.BaseDirectory.EndsWith("/"))
+            {
+                AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(AppDomain.CurrentDomain);
+                setup.ApplicationBase += "/";
+            }
+        }
 
         public TestForm()
         {
