@@ -72,10 +72,16 @@ namespace MELNORA
             findBox.TextChanged += (sender, e) => Find(index, findBox.Text);
             side.RadGridView.CellEndEdit += (sender, e) =>
                 UpdateCell(index, ((DataRowView)side.RadGridView.Rows[e.RowIndex].DataBoundItem).Row, ((DataGridView)side.RadGridView).Columns[e.ColumnIndex].Name);
+            // A drag starts once a press on a row has moved the mouse beyond the system's drag size.
+            Rectangle dragStart = Rectangle.Empty;
+            side.RadGridView.MouseDown += (sender, e) =>
+                dragStart = side.RadGridView.HitTest(e.X, e.Y).RowIndex < 0 ? Rectangle.Empty
+                    : new Rectangle(new Point(e.X - SystemInformation.DragSize.Width / 2, e.Y - SystemInformation.DragSize.Height / 2), SystemInformation.DragSize);
             side.RadGridView.MouseMove += (sender, e) =>
             {
-                if (e.Button == MouseButtons.Left)
+                if (e.Button == MouseButtons.Left && dragStart != Rectangle.Empty && !dragStart.Contains(e.X, e.Y))
                 {
+                    dragStart = Rectangle.Empty;
                     side.RadGridView.DoDragDrop(index.ToString(), DragDropEffects.Copy);
                 }
             };
@@ -548,6 +554,8 @@ namespace MELNORA
         {
             if (side.DataAccess.CurrentTablename != null)
             {
+                // A cell still being edited is written to the table it belongs to.
+                side.RadGridView.EndEdit();
                 side.SaveTableProperties();
             }
         }

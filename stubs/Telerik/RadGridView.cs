@@ -7,6 +7,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
@@ -183,6 +184,7 @@ namespace Telerik.WinControls.UI
         private object dataSource;
         private GridBehaviorImpl gridBehavior;
         private Dictionary<DataRow, int> treeLevels;
+        private int pressedColumn = -1;
 
         public RadGridView()
         {
@@ -241,13 +243,65 @@ namespace Telerik.WinControls.UI
             }
         }
 
+        /// <summary>
+        /// The behaviour sees the press first. A Control-press toggles the row pressed and keeps
+        /// the other selected rows, which Mono's grid would drop.
+        /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
             if (gridBehavior != null)
             {
                 gridBehavior.OnMouseDown(e);
             }
+            pressColumnHeader(e);
+            List<DataGridViewRow> selected = base.SelectedRows.Cast<DataGridViewRow>().ToList();
+            int pressedRow = HitTest(e.X, e.Y).RowIndex;
             base.OnMouseDown(e);
+            if ((ModifierKeys & Keys.Control) != 0 && pressedRow >= 0)
+            {
+                foreach (DataGridViewRow row in base.Rows)
+                {
+                    row.Selected = selected.Contains(row) != (row.Index == pressedRow);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A column header dragged onto another column's header moves its column there; a press
+        /// near a header's edge resizes instead.
+        /// </summary>
+        protected override void OnMouseUp(MouseEventArgs e)
+        {
+            base.OnMouseUp(e);
+            HitTestInfo hit = HitTest(e.X, e.Y);
+            if (pressedColumn >= 0 && hit.Type == DataGridViewHitTestType.ColumnHeader && base.Columns[hit.ColumnIndex].DisplayIndex != pressedColumn)
+            {
+                Columns.Move(pressedColumn, base.Columns[hit.ColumnIndex].DisplayIndex);
+            }
+            pressedColumn = -1;
+        }
+
+        /// <summary>
+        /// A header press moves or resizes its column; the rows keep the table's order.
+        /// </summary>
+        protected override void OnColumnAdded(DataGridViewColumnEventArgs e)
+        {
+            base.OnColumnAdded(e);
+            e.Column.SortMode = DataGridViewColumnSortMode.NotSortable;
+        }
+
+        private void pressColumnHeader(MouseEventArgs e)
+        {
+            HitTestInfo hit = HitTest(e.X, e.Y);
+            pressedColumn = -1;
+            if (AllowUserToOrderColumns && hit.Type == DataGridViewHitTestType.ColumnHeader)
+            {
+                Rectangle header = GetColumnDisplayRectangle(hit.ColumnIndex, false);
+                if (e.X > header.Left + 5 && e.X < header.Right - 5)
+                {
+                    pressedColumn = base.Columns[hit.ColumnIndex].DisplayIndex;
+                }
+            }
         }
 
         /// <summary>
