@@ -105,8 +105,15 @@ namespace Telerik.WinControls.UI
             DataGridViewColumn moved = order[from];
             order.RemoveAt(from);
             order.Insert(to, moved);
-            // Mono renumbers the display indexes after each change, so each column in turn is
-            // sent past the end, which leaves them all in the new order.
+            SetOrder(order);
+        }
+
+        /// <summary>
+        /// Mono renumbers the display indexes after each change, so each column in turn is sent
+        /// past the end, which leaves them all in the given order.
+        /// </summary>
+        internal static void SetOrder(List<DataGridViewColumn> order)
+        {
             for (int i = 0; i < order.Count; i++)
             {
                 order[i].DisplayIndex = order.Count + i;
@@ -134,7 +141,12 @@ namespace Telerik.WinControls.UI
         public GridViewAutoSizeColumnsMode AutoSizeColumnsMode
         {
             get { return grid.AutoSizeColumnsMode == DataGridViewAutoSizeColumnsMode.Fill ? GridViewAutoSizeColumnsMode.Fill : GridViewAutoSizeColumnsMode.None; }
-            set { grid.AutoSizeColumnsMode = value == GridViewAutoSizeColumnsMode.Fill ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None; }
+            set
+            {
+                grid.AutoSizeColumnsMode = value == GridViewAutoSizeColumnsMode.Fill ? DataGridViewAutoSizeColumnsMode.Fill : DataGridViewAutoSizeColumnsMode.None;
+                // Mono's grid fills the width only when it lays itself out.
+                grid.PerformLayout();
+            }
         }
     }
 
@@ -229,7 +241,9 @@ namespace Telerik.WinControls.UI
             set
             {
                 dataSource = value;
-                ShowTree(null, null);
+                treeLevels = null;
+                ReadOnly = false;
+                base.DataSource = value;
             }
         }
 
@@ -340,27 +354,35 @@ namespace Telerik.WinControls.UI
 
         /// <summary>
         /// With column names, shows a read-only copy of the table in tree order; without, the
-        /// table itself.
+        /// table itself. The columns keep their widths, visibility and order.
         /// </summary>
         internal void ShowTree(string parentColumnName, string childColumnName)
         {
-            DataTable table = dataSource as DataTable;
+            MemoryStream layout = new MemoryStream();
+            SaveLayout(layout);
+            List<string> order = Columns.Cast<GridViewDataColumn>().Select(column => column.Name).ToList();
+            DataTable table = (DataTable)dataSource;
             treeLevels = null;
             ReadOnly = false;
-            if (parentColumnName == null || table == null)
+            if (parentColumnName == null)
             {
                 base.DataSource = dataSource;
-                return;
             }
-            DataTable tree = table.Clone();
-            treeLevels = new Dictionary<DataRow, int>();
-            List<DataRow> rows = table.Rows.Cast<DataRow>().ToList();
-            foreach (DataRow row in rows.Where(row => !rows.Any(parent => parent[parentColumnName].ToString() == row[childColumnName].ToString())))
+            else
             {
-                addTreeRows(tree, rows, row, 0, parentColumnName, childColumnName);
+                DataTable tree = table.Clone();
+                treeLevels = new Dictionary<DataRow, int>();
+                List<DataRow> rows = table.Rows.Cast<DataRow>().ToList();
+                foreach (DataRow row in rows.Where(row => !rows.Any(parent => parent[parentColumnName].ToString() == row[childColumnName].ToString())))
+                {
+                    addTreeRows(tree, rows, row, 0, parentColumnName, childColumnName);
+                }
+                base.DataSource = tree;
+                ReadOnly = true;
             }
-            base.DataSource = tree;
-            ReadOnly = true;
+            layout.Position = 0;
+            LoadLayout(layout);
+            GridViewColumnCollection.SetOrder(order.Select(name => base.Columns[name]).ToList());
         }
 
         private void addTreeRows(DataTable tree, List<DataRow> rows, DataRow row, int level, string parentColumnName, string childColumnName)

@@ -110,6 +110,7 @@ namespace MELNORA.Tests
                 Assert.Equal((double)(int)animal["NodeID"], bird["ParentNodeID"]);
                 Assert.Equal("Bird", bird["rdfs:label@en"]);
                 Assert.Equal("ex:Two", bird["ex:hasLegs"]);
+                Assert.Equal("ex:Animal", bird["BaseClassUri"]);
             }
         }
 

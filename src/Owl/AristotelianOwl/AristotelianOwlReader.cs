@@ -614,6 +614,7 @@ namespace MELNORA.Owl.AristotelianOwl
             {
                 dataRow[propertyName] = aristotelianProperties.Properties[propertyName];
             }
+            dataRow["BaseClassUri"] = aristotelianProperties.BaseClassUri;
 
             OwlDotNetApi.IOwlEdgeCollection childEdges = node.ChildEdges;
 
