@@ -3,6 +3,8 @@
 // DataGridView. Columns are enumerated and moved by display position; a layout carries the
 // columns' widths and visibility, not their order; a self-reference relation shows the rows as
 // a tree (each row under its parent, its first value cell indented by level), read-only.
+// Control-click selection and moving a column by dragging its header are done here, since
+// Mono's DataGridView does neither.
 using System;
 using System.Collections;
 using System.Collections.Generic;
