@@ -83,7 +83,7 @@ namespace System.Data.OleDb
             {
                 schemaTable.Columns.Add("TABLE_NAME");
                 schemaTable.Columns.Add("COLUMN_NAME");
-                foreach (DataRow column in tableInfo((string)restrictions[2]).Rows)
+                foreach (DataRow column in TableInfo((string)restrictions[2]).Rows)
                 {
                     schemaTable.Rows.Add(restrictions[2], column["name"]);
                 }
@@ -102,7 +102,7 @@ namespace System.Data.OleDb
             indexes.Columns.Add("PRIMARY_KEY", typeof(bool));
             foreach (string table in tableNames())
             {
-                foreach (DataRow column in tableInfo(table).Rows)
+                foreach (DataRow column in TableInfo(table).Rows)
                 {
                     if (Convert.ToInt32(column["pk"]) > 0)
                     {
@@ -126,7 +126,7 @@ namespace System.Data.OleDb
         /// <summary>
         /// PRAGMA table_info: name, type (as declared) and pk of each column.
         /// </summary>
-        internal DataTable tableInfo(string table)
+        internal DataTable TableInfo(string table)
         {
             return Query("PRAGMA table_info([" + table + "])");
         }
@@ -212,7 +212,7 @@ namespace System.Data.OleDb
             if (insert.Success)
             {
                 string table = insert.Groups[1].Value;
-                foreach (DataRow column in Connection.tableInfo(table).Rows)
+                foreach (DataRow column in Connection.TableInfo(table).Rows)
                 {
                     if ((string)column["type"] == "IDENTITY")
                     {
