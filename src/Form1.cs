@@ -251,10 +251,12 @@ namespace MELNORA
             run(() =>
             {
                 DataAccess dataAccess = Sides[index].DataAccess;
-                foreach (GridViewRowInfo row in Sides[index].RadGridView.SelectedRows)
+                // The NodeIDs are read first, because settling the rows makes the grid build its rows anew.
+                foreach (int nodeId in Sides[index].RadGridView.SelectedRows.Select(row => Convert.ToInt32(((DataRowView)row.DataBoundItem).Row["NodeID"])).ToList())
                 {
-                    int nodeId = Convert.ToInt32(((DataRowView)row.DataBoundItem).Row["NodeID"]);
                     dataAccess.DeleteRow(nodeId);
+                    // Rows added or deleted before are settled, so the delete only marks the row.
+                    dataAccess.DataTable.AcceptChanges();
                     dataAccess.DeleteDataTableRow(nodeId);
                 }
                 dataAccess.DataTable.AcceptChanges();

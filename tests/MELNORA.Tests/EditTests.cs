@@ -58,9 +58,14 @@ namespace MELNORA.Tests
                 ((DataGridView)left.RadGridView).Rows[1].Selected = true;
                 form.DeleteSelectedRows(Side.Left);
                 Assert.Equal(2, left.RadGridView.Rows.Count);
+                ((DataGridView)left.RadGridView).Rows[0].Selected = true;
+                ((DataGridView)left.RadGridView).Rows[1].Selected = true;
+                form.DeleteSelectedRows(Side.Left);
+                Assert.Equal(0, left.RadGridView.Rows.Count);
                 form.OpenDatabase(Side.Right, fileName);
                 form.ShowTable(Side.Right, "Animals");
-                Assert.Equal(new[] { "1", "3" }, names(form.Sides[Side.Right], "NodeID"));
+                Assert.Empty(names(form.Sides[Side.Right], "NodeID"));
+                Assert.Empty(form.Messages);
             }
         }
 
