@@ -317,7 +317,9 @@ namespace MELNORA
             {
                 DataAccess dataAccess = Sides[index].DataAccess;
                 leaveTable(Sides[index]);
+                string propertiesTableName = "@@PROP@@" + dataAccess.CurrentTablename;
                 dataAccess.RenameTable(dataAccess.CurrentTablename, newTableName);
+                if (dataAccess.TableExists(propertiesTableName)) dataAccess.RenameTable(propertiesTableName, "@@PROP@@" + newTableName);
                 dataAccess.CurrentTablename = null;
                 refreshTables(index);
                 showTable(index, newTableName);

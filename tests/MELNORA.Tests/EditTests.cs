@@ -104,9 +104,12 @@ namespace MELNORA.Tests
                 form.DeleteColumn(Side.Left, "Legs");
                 Assert.Equal(4, left.RadGridView.Columns.Cast<object>().Count());
 
+                ((DataGridView)left.RadGridView).Columns["Fur"].Width = 150;
                 form.RenameTable(Side.Left, "Beasts");
                 Assert.Equal(new object[] { "Beasts" }, left.ComboBoxTables.Items.Cast<object>());
                 Assert.Equal("Beasts", left.DataAccess.CurrentTablename);
+                Assert.Equal(150, ((DataGridView)left.RadGridView).Columns["Fur"].Width);
+                Assert.DoesNotContain("@@PROP@@Animals", left.DataAccess.GetTables(false).Rows.Cast<DataRow>().Select(r => (string)r[2]));
 
                 form.CreatePropertyTable(Side.Left, "Colour", new List<string> { "Red", "Green" });
                 Assert.Equal(new[] { "Any Colour", "Red", "Green" }, names(left, "PropertyValues"));
