@@ -20,13 +20,14 @@ namespace MELNORA
                 // handler processes the click, so earlier picks are kept.
                 this.selectedRows_Renamed.AddRange(((Telerik.WinControls.UI.GridBehaviorImpl)this).GridControl.SelectedRows);
             }
-            else
+            bool handled = base.OnMouseDown(e);
+            // The row clicked, current once the base handler has processed the click, is recorded too.
+            if (!this.selectedRows_Renamed.Contains(((Telerik.WinControls.UI.GridBehaviorImpl)this).GridControl.CurrentRow))
             {
-                // Without Control, only the row that was current before the click is recorded.
                 this.selectedRows_Renamed.Add(((Telerik.WinControls.UI.GridBehaviorImpl)this).GridControl.CurrentRow);
             }
             
-            return base.OnMouseDown(e);
+            return handled;
         }
     }
 

@@ -249,7 +249,7 @@ namespace MELNORA
         // NodeID IDENTITY makes NodeID an autonumber column, and ParentNodeID links each row to
         // its parent. For example, the list ["A","B"] gives the columns NodeID, ParentNodeID, [A]
         // TEXT, [B] TEXT.
-        cmdCreate.CommandText = "CREATE TABLE " + tableName + " (NodeID IDENTITY, ParentNodeID NUMBER, " + columns.Trim(new char[] {',' }) + ")";
+        cmdCreate.CommandText = "CREATE TABLE [" + tableName + "] (NodeID IDENTITY, ParentNodeID NUMBER, " + columns.Trim(new char[] {',' }) + ")";
         cmdCreate.CommandType = CommandType.Text;
         cmdCreate.ExecuteNonQuery();
       }
@@ -350,6 +350,7 @@ namespace MELNORA
           ADOX.Table aTbl = new ADOX.TableClass();
           aTbl = aCat.Tables[oldTablename];
           aTbl.Name = newTablename;
+          aConn.Close();
           
           // The main connection is closed and reopened so later schema reads pick up the new name.
           CloseConnection();
@@ -370,6 +371,7 @@ namespace MELNORA
           // not reopened afterwards.
           ADOX.Column aColumn = aTbl.Columns[oldColumnName];
           aColumn.Name = newColumnName;
+          aConn.Close();
       }
 
       public void AddColumn(string columnName, string columnDataType)
@@ -445,10 +447,27 @@ namespace MELNORA
 
       public void SetProperty(string propertyName, string tableName, string propertyValue)
       {
+          if (tableName != currentTablename)
+          {
+              // The lookup and its cache are the current table's, so tableName is current for the
+              // call, and the current table's cache is read again afterwards.
+              string tablename = currentTablename;
+              currentTablename = tableName;
+              ClearAllProperties();
+              try
+              {
+                  SetProperty(propertyName, tableName, propertyValue);
+              }
+              finally
+              {
+                  currentTablename = tablename;
+                  ClearAllProperties();
+              }
+              return;
+          }
+
           string propertiesTableName = "@@PROP@@" + tableName;
 
-          // The lookup uses CurrentTablename, not tableName, so the two-argument overload only
-          // behaves consistently when they are equal.
           if (GetProperty(propertyName) == null)
           {
               if (!TableExists(propertiesTableName))
@@ -570,17 +589,13 @@ namespace MELNORA
       public int PopulateFromDataTable(string tablename, DataTable dataTable)
       {
           int rowAdded = 0;
-          int rowsChanged = 0;
 
           foreach (DataRow row in dataTable.Rows)
           {
-              rowsChanged = InsertRow(tablename, row);
-              // Each row is counted as added when InsertRow returns a value greater than zero.
-              // With autoincrement, InsertRow returns 0 when it succeeds, so the count stays 0.
-              if (rowsChanged > 0)
-              {
-                  rowAdded++;
-              }
+              // InsertRow returns the row's node id, not a count, and throws when the row is not
+              // inserted, so each row it comes back from is added.
+              InsertRow(tablename, row);
+              rowAdded++;
           }
 
           return rowAdded;
@@ -664,6 +679,7 @@ namespace MELNORA
           {
               newId = (int)dbReaderIdentity["NewNodeID"];
           }
+          dbReaderIdentity.Close();
 
           return newId;
       }
@@ -751,12 +767,12 @@ namespace MELNORA
 
       public void DeleteDataTableRow(int nodeId)
       {
-          foreach (System.Data.DataRow aRow in DataTable.Rows)
+          // Select gives the rows not deleted yet, as an array, so a delete that removes an added
+          // row from the collection does not end the loop.
+          foreach (System.Data.DataRow aRow in DataTable.Select())
           {
               if ((int)aRow[0] == nodeId )
               {
-                  // Delete only marks rows in the in-memory table as deleted and does not change
-                  // the collection, so the loop can go on.
                   aRow.Delete();
               }
           }

@@ -251,12 +251,10 @@ namespace MELNORA
             run(() =>
             {
                 DataAccess dataAccess = Sides[index].DataAccess;
-                // The NodeIDs are read first, because settling the rows makes the grid build its rows anew.
+                // The NodeIDs are read first, because each delete takes its row out of the grid.
                 foreach (int nodeId in Sides[index].RadGridView.SelectedRows.Select(row => Convert.ToInt32(((DataRowView)row.DataBoundItem).Row["NodeID"])).ToList())
                 {
                     dataAccess.DeleteRow(nodeId);
-                    // Rows added or deleted before are settled, so the delete only marks the row.
-                    dataAccess.DataTable.AcceptChanges();
                     dataAccess.DeleteDataTableRow(nodeId);
                 }
                 dataAccess.DataTable.AcceptChanges();

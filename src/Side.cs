@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Telerik.WinControls.UI;
 
@@ -69,9 +70,9 @@ namespace MELNORA
                 {
                     SerializableDictionary<string, int> columnOrder = new SerializableDictionary<string, int>();
                     columnOrder.ReadXml(columnOrderProp);
-                    // A Move renumbers other columns, so later saved indexes apply to the already
-                    // shifted order.
-                    foreach (GridViewDataColumn column in this.RadGridView.Columns)
+                    // A Move renumbers other columns, so the columns are placed in the order of their
+                    // saved indexes, which leaves those placed before where they are.
+                    foreach (GridViewDataColumn column in this.RadGridView.Columns.Cast<GridViewDataColumn>().OrderBy(savedColumn => columnOrder.ContainsKey(savedColumn.Name) ? columnOrder[savedColumn.Name] : int.MaxValue))
                     {
                         // If we do not have a matching index, we need to move this item.
                         // This is surprisingly not a very intensive command.

@@ -13,6 +13,11 @@ namespace ADODB
         {
             ConnectionString = connectionString;
         }
+
+        public void Close()
+        {
+            ConnectionString = null;
+        }
     }
 
     public class ConnectionClass : Connection

@@ -294,6 +294,11 @@ namespace System.Data.OleDb
             return reader.Read();
         }
 
+        public void Close()
+        {
+            reader.Close();
+        }
+
         public object this[string name]
         {
             get { return reader[name]; }

@@ -39,6 +39,20 @@ namespace Telerik.WinControls.UI
         {
             get { return Row.DataBoundItem; }
         }
+
+        /// <summary>
+        /// The same row of the grid, whichever of its GridViewRowInfo objects is asked.
+        /// </summary>
+        public override bool Equals(object obj)
+        {
+            GridViewRowInfo other = obj as GridViewRowInfo;
+            return other != null && other.Row == Row;
+        }
+
+        public override int GetHashCode()
+        {
+            return Row.GetHashCode();
+        }
     }
 
     public class GridViewDataColumn
@@ -181,11 +195,12 @@ namespace Telerik.WinControls.UI
         public RadGridView GridControl { get; internal set; }
 
         /// <summary>
-        /// Called on every mouse press before the grid handles it.
+        /// Called on every mouse press; the grid handles the press here.
         /// </summary>
         public virtual bool OnMouseDown(MouseEventArgs e)
         {
-            return false;
+            GridControl.HandleMouseDown(e);
+            return true;
         }
     }
 
@@ -260,8 +275,7 @@ namespace Telerik.WinControls.UI
         }
 
         /// <summary>
-        /// The behaviour sees the press first. A Control-press toggles the row pressed and keeps
-        /// the other selected rows, which Mono's grid would drop.
+        /// The behaviour, where there is one, handles the press.
         /// </summary>
         protected override void OnMouseDown(MouseEventArgs e)
         {
@@ -269,6 +283,18 @@ namespace Telerik.WinControls.UI
             {
                 gridBehavior.OnMouseDown(e);
             }
+            else
+            {
+                HandleMouseDown(e);
+            }
+        }
+
+        /// <summary>
+        /// A Control-press toggles the row pressed and keeps the other selected rows, which Mono's
+        /// grid would drop.
+        /// </summary>
+        internal void HandleMouseDown(MouseEventArgs e)
+        {
             pressColumnHeader(e);
             List<DataGridViewRow> selected = base.SelectedRows.Cast<DataGridViewRow>().ToList();
             int pressedRow = HitTest(e.X, e.Y).RowIndex;

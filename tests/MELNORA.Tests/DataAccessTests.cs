@@ -53,6 +53,8 @@ namespace MELNORA.Tests
             Assert.Equal("second", dataAccess.GetProperty("GridLayout"));
             Assert.Equal(new[] { "@@PROP@@Animals", "Animals" }, tableNames(dataAccess, false));
             Assert.Equal(new[] { "Animals" }, tableNames(dataAccess, true));
+            dataAccess.SetProperty("GridLayout", "Colour", "third");
+            Assert.Equal("second", dataAccess.GetProperty("GridLayout"));
 
             dataAccess.CreateAristotelianPropertyTable("Colour", new List<string> { " Red", "Green " });
             DataTable spare = new DataTable();
@@ -68,6 +70,7 @@ namespace MELNORA.Tests
             Assert.Equal(new[] { "Animals", "Colour" }, tableNames(reopened, true));
             reopened.CurrentTablename = "Animals";
             Assert.Equal("second", reopened.GetProperty("GridLayout"));
+            Assert.Equal("third", reopened.GetTableAsDataTable("@@PROP@@Colour").Rows.Cast<DataRow>().Single()["PropertyValue"]);
             DataTable animals = reopened.GetTableAsDataTable();
             Assert.Equal(new[] { "NodeID", "ParentNodeID", "Name", "Legs", "Fur" }, animals.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
             Assert.Equal(new object[] { 2, 1.0, "Cat", "4" }, animals.Rows[1].ItemArray.Take(4));

@@ -24,7 +24,8 @@ namespace MELNORA.Tests
                 Side side = form.Sides[Side.Left];
                 column(side, "Name").Width = 150;
                 column(side, "Legs").Visible = false;
-                side.RadGridView.Columns.Move(0, 3);
+                side.RadGridView.Columns.Move(3, 0);
+                side.RadGridView.Columns.Move(3, 1);
                 side.SaveTableProperties();
 
                 side.RadGridView.DataSource = side.DataAccess.GetTableAsDataTable();
@@ -32,7 +33,7 @@ namespace MELNORA.Tests
                 side.LoadTableProperties();
                 Assert.Equal(150, column(side, "Name").Width);
                 Assert.False(column(side, "Legs").Visible);
-                Assert.Equal(new[] { "ParentNodeID", "Name", "Legs", "NodeID" }, side.RadGridView.Columns.Cast<Telerik.WinControls.UI.GridViewDataColumn>().Select(c => c.Name));
+                Assert.Equal(new[] { "Legs", "Name", "NodeID", "ParentNodeID" }, side.RadGridView.Columns.Cast<Telerik.WinControls.UI.GridViewDataColumn>().Select(c => c.Name));
             }
         }
 
@@ -49,8 +50,24 @@ namespace MELNORA.Tests
             }
         }
 
+        private static void press(DataGridView grid, int rowIndex, bool control)
+        {
+            Point cell = grid.PointToScreen(grid.GetCellDisplayRectangle(2, rowIndex, false).Location + new Size(5, 5));
+            xdotool("mousemove " + cell.X + " " + cell.Y);
+            if (control) xdotool("keydown ctrl");
+            xdotool("mousedown 1");
+            xdotool("mouseup 1");
+            if (control) xdotool("keyup ctrl");
+        }
+
+        private static IEnumerable<int> pressedRows(Side side)
+        {
+            DataGridView grid = side.RadGridView;
+            return ((CustomGridBehavior)side.RadGridView.GridBehavior).SelectedRows.Select(row => grid.Rows.Cast<DataGridViewRow>().First(r => r.DataBoundItem == row.DataBoundItem).Index).OrderBy(i => i);
+        }
+
         [Fact]
-        public void AControlPressKeepsTheRowsSelectedBeforeIt()
+        public void APressRecordsTheRowPressedAndAControlPressAlsoTheRowsSelectedBeforeIt()
         {
             using (TestForm form = new TestForm())
             {
@@ -60,20 +77,17 @@ namespace MELNORA.Tests
                 form.AddRow(Side.Left);
                 Side side = form.Sides[Side.Left];
                 DataGridView grid = side.RadGridView;
+                grid.CurrentCell = grid.Rows[0].Cells[2];
+                press(grid, 2, false);
+                Assert.Equal(new[] { 2 }, pressedRows(side));
+
                 grid.ClearSelection();
                 for (int i = 0; i < 3; i++)
                 {
                     grid.Rows[i].Selected = true;
                 }
-                Point cell = grid.PointToScreen(grid.GetCellDisplayRectangle(2, 3, false).Location + new Size(5, 5));
-                xdotool("mousemove " + cell.X + " " + cell.Y);
-                xdotool("keydown ctrl");
-                xdotool("mousedown 1");
-                xdotool("mouseup 1");
-                xdotool("keyup ctrl");
-
-                List<Telerik.WinControls.UI.GridViewRowInfo> pressed = ((CustomGridBehavior)side.RadGridView.GridBehavior).SelectedRows;
-                Assert.Equal(new[] { 0, 1, 2 }, pressed.Select(row => grid.Rows.Cast<DataGridViewRow>().First(r => r.DataBoundItem == row.DataBoundItem).Index).OrderBy(i => i));
+                press(grid, 3, true);
+                Assert.Equal(new[] { 0, 1, 2, 3 }, pressedRows(side));
             }
         }
     }

@@ -72,7 +72,7 @@ namespace MELNORA.Tests
             {
                 form.OpenDatabase(Side.Left, TestForm.TempFile("missing.mdb"));
                 Assert.Contains("Could not find file", form.Messages.Single());
-                form.NewDatabase(Side.Left, TestForm.TempFile("bad.mdb"), "Two words", new List<string> { "Name" });
+                form.NewDatabase(Side.Left, TestForm.TempFile("bad.mdb"), "Animals", new List<string> { "Name", "Name" });
                 Assert.Equal(2, form.Messages.Count);
                 Assert.Equal("No database", form.Sides[Side.Left].GroupBox.Text);
                 NewAnimals(form);
