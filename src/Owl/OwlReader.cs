@@ -237,8 +237,8 @@ namespace MELNORA.Owl
                 OwlElement cameo = new OwlElement();
                 cameo.Language = outNode.LangID;
                 // Literal ids carry an "@lang" suffix; removing it leaves the plain text, so
-                // "Cat@en" with LangID "en" becomes "Cat".
-                cameo.Text = outNode.ID.Replace("@" + outNode.LangID, "");
+                // "Cat@en" with LangID "en" becomes "Cat". Untagged text is kept whole.
+                cameo.Text = !string.IsNullOrEmpty(outNode.LangID) && outNode.ID.EndsWith("@" + outNode.LangID) ? outNode.ID.Substring(0, outNode.ID.Length - outNode.LangID.Length - 1) : outNode.ID;
                 return cameo;
             }
             else
@@ -282,9 +282,9 @@ namespace MELNORA.Owl
                 od.SetDocTypesToNameSpaces();
                 od.Title = GetOwlElement(ontologyRoot, "dc:title");
                 od.Language = GetOwlLiteral(ontologyRoot, "dc:language");
-                // A missing dc:identifier yields "", which makes the Uri constructor throw a
-                // UriFormatException that the catch below does not handle.
-                od.Identifier = new Uri(GetOwlLiteral(ontologyRoot, "dc:identifier"));
+                // A missing dc:identifier yields "", which leaves the identifier null.
+                string identifier = GetOwlLiteral(ontologyRoot, "dc:identifier");
+                od.Identifier = identifier == "" ? null : new Uri(identifier);
                 od.VersionInfo = GetOwlLiteral(ontologyRoot, "owl:versionInfo");
                 od.Creator = GetOwlElement(ontologyRoot, "dc:creator");
             }

@@ -56,6 +56,29 @@ namespace MELNORA.Tests
         }
 
         [Fact]
+        public void AFileWithoutIdentifierImportsAndItsTextExportsAsWritten()
+        {
+            string fileName = TestForm.TempFile("pets.rdf");
+            File.WriteAllText(fileName, File.ReadAllText(TestForm.DataFile("animals.rdf"))
+                .Replace("<dc:identifier>http://example.org/animals</dc:identifier>", "")
+                .Replace("<dc:title xml:lang=\"en\">Animals</dc:title>", "<dc:title>Cats &amp; Dogs</dc:title>")
+                .Replace("<skos:altLabel>Kitty</skos:altLabel>", "<skos:altLabel>kitty@example.org</skos:altLabel>"));
+            using (TestForm form = new TestForm())
+            {
+                form.NewDatabase(Side.Left, TestForm.TempFile("start.mdb"), "Start", new List<string> { "Name" });
+                form.ImportSkos(Side.Left, fileName);
+                Assert.Equal("pets", form.Sides[Side.Left].DataAccess.CurrentTablename);
+                string exported = TestForm.TempFile("pets.rdf");
+                form.ExportSkos(Side.Left, exported);
+                Assert.Empty(form.Messages);
+                XmlDocument document = new XmlDocument();
+                document.Load(exported);
+                Assert.Equal("Cats & Dogs", document.GetElementsByTagName("dc:title")[0].InnerText);
+                Assert.Contains("<skos:altLabel>kitty@example.org</skos:altLabel>", File.ReadAllText(exported));
+            }
+        }
+
+        [Fact]
         public void TheColumnMappingIsKeptWithTheTableAcrossRestarts()
         {
             string fileName;
@@ -115,7 +138,7 @@ namespace MELNORA.Tests
         }
 
         [Fact]
-        public void TheValidatorRefusesRepeatedMappingsAndBadIds()
+        public void TheValidatorRefusesRepeatedMappingsAndBadIdsAndCorrectsOnlyRepeatedIds()
         {
             DataTable table = new DataTable();
             table.Columns.Add("Id");
@@ -135,6 +158,16 @@ namespace MELNORA.Tests
             Assert.Contains("must be unique", Assert.Throws<SkosValidationException>(() => validator.ValidateSkosIDs(false)).Message);
             table.Rows[1]["Id"] = "a b";
             Assert.Contains("must be a valid URI", Assert.Throws<SkosValidationException>(() => validator.ValidateSkosIDs(false)).Message);
+            Assert.Contains("must be a valid URI", Assert.Throws<SkosValidationException>(() => validator.ValidateSkosRelatedValues("Id", table)).Message);
+            table.Rows[1]["Id"] = System.DBNull.Value;
+            validator.ValidateSkosRelatedValues("Id", table);
+
+            ontologyDetails.NameSpaces.AddNameSpace("ex", "http://example.org/ex#");
+            ontologyDetails.Identifier = new System.Uri("http://example.org/ex#");
+            table.Rows[1]["Id"] = "ex:b";
+            table.Rows.Add("ex:b");
+            validator.ValidateSkosIDs(true);
+            Assert.Equal(new[] { "ex:a", "ex:b1", "ex:b" }, table.Rows.Cast<DataRow>().Select(row => (string)row["Id"]));
         }
     }
 }

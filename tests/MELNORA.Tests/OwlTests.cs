@@ -50,6 +50,8 @@ namespace MELNORA.Tests
             Assert.Equal("ex:A|ex:B", reader.DetermineExpression(graph.Nodes["http://example.org/ex#AOrB"]));
             Assert.Equal("ex:A&ex:B", reader.DetermineExpression(graph.Nodes["http://example.org/ex#AAndB"]));
             Assert.Equal("~ex:C", reader.DetermineExpression(graph.Nodes["http://example.org/ex#NotC"]));
+            Assert.Equal("ex:A|(ex:B&ex:C)", reader.DetermineExpression(graph.Nodes["http://example.org/ex#AOrBAndC"]));
+            Assert.Equal("ex:A&(ex:B|ex:C)", reader.DetermineExpression(graph.Nodes["http://example.org/ex#AAndBOrC"]));
             Assert.Equal(new Uri("http://example.org/ex"), reader.OntologyDetails.OntologyUri);
         }
 

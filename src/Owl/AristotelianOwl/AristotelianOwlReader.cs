@@ -34,12 +34,12 @@ namespace MELNORA.Owl.AristotelianOwl
                         // rendered recursively and wrapped in parentheses.
                         if (node2.ChildEdges.Count > 1)
                         {
-                            returnString = "(" + DetermineExpression(node2) + ")";
+                            returnString = (returnString == "" ? "" : returnString + "|") + "(" + DetermineExpression(node2) + ")";
                         }
 
                         // The first member starts the string and later members are appended with
                         // the separator, so the string has no leading "|".
-                        if (returnString == "")
+                        else if (returnString == "")
                         {
                             returnString = OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
                         }
@@ -70,10 +70,9 @@ namespace MELNORA.Owl.AristotelianOwl
                     {
                         if (node2.ChildEdges.Count > 1)
                         {
-                            returnString = "(" + DetermineExpression(node2) + ")";
+                            returnString = (returnString == "" ? "" : returnString + "&") + "(" + DetermineExpression(node2) + ")";
                         }
-
-                        if (returnString == "")
+                        else if (returnString == "")
                         {
                             returnString = OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
                         }
@@ -100,10 +99,9 @@ namespace MELNORA.Owl.AristotelianOwl
                     {
                         if (node2.ChildEdges.Count > 1)
                         {
-                            returnString = "~(" + DetermineExpression(node2) + ")";
+                            returnString = (returnString == "" ? "~(" : returnString + "&~(") + DetermineExpression(node2) + ")";
                         }
-
-                        if (returnString == "")
+                        else if (returnString == "")
                         {
                             returnString = "~" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
                         }
@@ -182,9 +180,8 @@ namespace MELNORA.Owl.AristotelianOwl
                             Console.WriteLine("\n*** RANGE NOT DEFINED ****\n");
                         else
                             Console.WriteLine("range:" + rangeNode.ID);
-                        // An object property without an rdfs:label would make labelNode null at
-                        // this point.
-                        Console.WriteLine("label:" + labelNode.ID);
+                        if (labelNode != null)
+                            Console.WriteLine("label:" + labelNode.ID);
                         Console.WriteLine("func:" + IsRdfType(edge.ParentNode, "owl:FunctionalProperty"));
                     }
                 }
@@ -220,8 +217,11 @@ namespace MELNORA.Owl.AristotelianOwl
             OwlDotNetApi.IOwlNode equivalentClassNode = FollowFirstEdge(node, "owl:equivalentClass");
             if (equivalentClassNode != null)
             {
-                // The cast assumes the equivalent class is defined by an owl:intersectionOf list.
+                // The cast assumes the equivalent class is defined by an owl:intersectionOf list; one
+                // with none, such as a union, gives no properties.
                 OwlDotNetApi.OwlCollection intersectionOf = (OwlDotNetApi.OwlCollection)FollowFirstEdge(equivalentClassNode, "owl:intersectionOf");
+                if (intersectionOf == null)
+                    return retValue;
                 foreach (OwlDotNetApi.IOwlNode intersection in intersectionOf)
                 {
                     if (intersection is OwlDotNetApi.OwlIndividual)

@@ -137,9 +137,8 @@ namespace MELNORA.Owl.Skos
         public static SkosDetails Deserialize(string xmlString)
         {
             // The serializer writes a utf-16 declaration through StringWriter, but the text is
-            // re-read as UTF-8 bytes, so the declaration is rewritten to match. Every "utf-16" in
-            // the string is replaced, not only the one in the declaration.
-            xmlString = xmlString.Replace("utf-16", "utf-8");
+            // re-read as UTF-8 bytes, so the declaration, and nothing after it, is rewritten to match.
+            xmlString = System.Text.RegularExpressions.Regex.Replace(xmlString, "^(<\\?xml[^>]*)utf-16", "$1utf-8");
             var stream = new MemoryStream(Encoding.UTF8.GetBytes(xmlString));
             var serializer = new XmlSerializer(typeof(SkosDetails));
             return (SkosDetails)serializer.Deserialize(stream);

@@ -275,7 +275,8 @@ namespace MELNORA.Owl.Skos
                                     columnName = shortName + "@" + language;
                                     // The literal ID carries its language suffix, e.g. "Cat@en";
                                     // the tag is stripped since the column name now holds it.
-                                    data = data.Replace("@" + language, "");
+                                    if (data.EndsWith("@" + language))
+                                        data = data.Substring(0, data.Length - language.Length - 1);
                                 }
 
                                 // Drops a datatype suffix, keeping only the lexical value before
@@ -328,8 +329,8 @@ namespace MELNORA.Owl.Skos
                 OwlElement owlHistoryNote = new OwlElement();
                 // Language is usually the string tagged at the end, se "@en" or "@es"
                 owlHistoryNote.Language =historyNote.LangID;
-                // Remove any reference to our language tag in the note text.
-                owlHistoryNote.Text = historyNote.ID.Replace("@" + historyNote.LangID, "");
+                // Remove our language tag from the end of the note text.
+                owlHistoryNote.Text = !string.IsNullOrEmpty(historyNote.LangID) && historyNote.ID.EndsWith("@" + historyNote.LangID) ? historyNote.ID.Substring(0, historyNote.ID.Length - historyNote.LangID.Length - 1) : historyNote.ID;
 
                 // Add this label to our OwlLabels
                 skosDetails.SkosHistoryNotes.Add(owlHistoryNote);

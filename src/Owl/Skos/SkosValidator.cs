@@ -98,8 +98,8 @@ namespace MELNORA.Owl.Skos
         {
             foreach (DataRow dataRow in dataTable.Rows)
             {
-                if (!Uri.IsWellFormedUriString((string)dataRow[skosRelatedColumnName], UriKind.RelativeOrAbsolute))
-                    throw new SkosValidationException(skosRelatedColumnName + " has an invalid value: '" + (string)dataRow[skosRelatedColumnName] + "'. It must be a valid URI.");
+                if (!Uri.IsWellFormedUriString(dataRow[skosRelatedColumnName].ToString(), UriKind.RelativeOrAbsolute))
+                    throw new SkosValidationException(skosRelatedColumnName + " has an invalid value: '" + dataRow[skosRelatedColumnName].ToString() + "'. It must be a valid URI.");
             }
         }
 
@@ -116,10 +116,11 @@ namespace MELNORA.Owl.Skos
                 if (dataRow[skosIdColumnName] != null && dataRow[skosIdColumnName] != System.DBNull.Value)
                 {
                     skosId = (string)dataRow[skosIdColumnName];
-                    if (!ids.Contains(skosId))
-                        ids.Add(skosId);
+                    ids.Add(skosId);
                 }
             }
+            // The row's own value is taken out once, so only another row holding it counts.
+            ids.Remove(attemptedSkosId);
 
             string shortName = ontologyDetails.NameSpaces.ConvertToShortNameSpace(baseUrl);
 
@@ -136,6 +137,7 @@ namespace MELNORA.Owl.Skos
                 else
                 {
                     shortName = prefix;
+                    attemptedSkosId = attemptedSkosId.Substring(attemptedSkosId.IndexOf(":") + 1);
                 }
 
             }
