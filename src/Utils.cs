@@ -250,6 +250,19 @@ namespace MELNORA
             return lang;
         }
 
+        /// <summary>
+        /// Takes a trailing "@language" off a literal's text, so "Cat@en" with "en" gives "Cat";
+        /// text with no language is kept whole.
+        /// </summary>
+        public static string RemoveLanguageTag(string text, string language)
+        {
+            if (!string.IsNullOrEmpty(language) && text.EndsWith("@" + language))
+            {
+                return text.Substring(0, text.Length - language.Length - 1);
+            }
+            return text;
+        }
+
         public static string ConvertToCaseString(string phrase, Case cases)
         {
             string[] words = phrase.Split(new char[] { ' ', '-', '.' });

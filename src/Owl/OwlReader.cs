@@ -238,7 +238,7 @@ namespace MELNORA.Owl
                 cameo.Language = outNode.LangID;
                 // Literal ids carry an "@lang" suffix; removing it leaves the plain text, so
                 // "Cat@en" with LangID "en" becomes "Cat". Untagged text is kept whole.
-                cameo.Text = !string.IsNullOrEmpty(outNode.LangID) && outNode.ID.EndsWith("@" + outNode.LangID) ? outNode.ID.Substring(0, outNode.ID.Length - outNode.LangID.Length - 1) : outNode.ID;
+                cameo.Text = Utils.RemoveLanguageTag(outNode.ID, outNode.LangID);
                 return cameo;
             }
             else

@@ -275,8 +275,7 @@ namespace MELNORA.Owl.Skos
                                     columnName = shortName + "@" + language;
                                     // The literal ID carries its language suffix, e.g. "Cat@en";
                                     // the tag is stripped since the column name now holds it.
-                                    if (data.EndsWith("@" + language))
-                                        data = data.Substring(0, data.Length - language.Length - 1);
+                                    data = Utils.RemoveLanguageTag(data, language);
                                 }
 
                                 // Drops a datatype suffix, keeping only the lexical value before
@@ -330,7 +329,7 @@ namespace MELNORA.Owl.Skos
                 // Language is usually the string tagged at the end, se "@en" or "@es"
                 owlHistoryNote.Language =historyNote.LangID;
                 // Remove our language tag from the end of the note text.
-                owlHistoryNote.Text = !string.IsNullOrEmpty(historyNote.LangID) && historyNote.ID.EndsWith("@" + historyNote.LangID) ? historyNote.ID.Substring(0, historyNote.ID.Length - historyNote.LangID.Length - 1) : historyNote.ID;
+                owlHistoryNote.Text = Utils.RemoveLanguageTag(historyNote.ID, historyNote.LangID);
 
                 // Add this label to our OwlLabels
                 skosDetails.SkosHistoryNotes.Add(owlHistoryNote);

@@ -431,7 +431,7 @@ namespace MELNORA.Owl.Skos
                     elem.Language = Utils.GetLanguageFromRdfLiteral(skosLabel);
                 }
                 // Remove language as attribute if it is from RDF literal; untagged text is kept whole
-                elem.Text = !string.IsNullOrEmpty(elem.Language) && xmlValue.EndsWith("@" + elem.Language) ? xmlValue.Substring(0, xmlValue.Length - elem.Language.Length - 1) : xmlValue;
+                elem.Text = Utils.RemoveLanguageTag(xmlValue, elem.Language);
                 
 
                 // The element name has the tag removed; the value is HTML-encoded, as header and
