@@ -234,12 +234,12 @@ namespace MELNORA.Owl
             IOwlNode outNode = FollowFirstEdge(node, edgeUri);
             if (outNode != null)
             {
-                OwlElement cameo = new OwlElement();
-                cameo.Language = outNode.LangID;
+                OwlElement owlElement = new OwlElement();
+                owlElement.Language = outNode.LangID;
                 // Literal ids carry an "@lang" suffix; removing it leaves the plain text, so
                 // "Cat@en" with LangID "en" becomes "Cat". Untagged text is kept whole.
-                cameo.Text = Utils.RemoveLanguageTag(outNode.ID, outNode.LangID);
-                return cameo;
+                owlElement.Text = Utils.RemoveLanguageTag(outNode.ID, outNode.LangID);
+                return owlElement;
             }
             else
             {

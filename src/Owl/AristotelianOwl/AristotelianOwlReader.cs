@@ -28,24 +28,24 @@ namespace MELNORA.Owl.AristotelianOwl
             {
                 if (unionOfNode is OwlDotNetApi.OwlCollection)
                 {
-                    foreach (OwlDotNetApi.IOwlNode node2 in (OwlDotNetApi.OwlCollection)unionOfNode)
+                    foreach (OwlDotNetApi.IOwlNode memberNode in (OwlDotNetApi.OwlCollection)unionOfNode)
                     {
                         // A member with more than one child edge is itself an expression, so it is
                         // rendered recursively and wrapped in parentheses.
-                        if (node2.ChildEdges.Count > 1)
+                        if (memberNode.ChildEdges.Count > 1)
                         {
-                            returnString = (returnString == "" ? "" : returnString + "|") + "(" + DetermineExpression(node2) + ")";
+                            returnString = (returnString == "" ? "" : returnString + "|") + "(" + DetermineExpression(memberNode) + ")";
                         }
 
                         // The first member starts the string and later members are appended with
                         // the separator, so the string has no leading "|".
                         else if (returnString == "")
                         {
-                            returnString = OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
+                            returnString = OntologyDetails.NameSpaces.ConvertToShortNameSpace(memberNode.ID);
                         }
                         else
                         {
-                            returnString = returnString + "|" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
+                            returnString = returnString + "|" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(memberNode.ID);
                         }
                     }
                 }
@@ -66,19 +66,19 @@ namespace MELNORA.Owl.AristotelianOwl
             {
                 if (intersectionOfNode is OwlDotNetApi.OwlCollection)
                 {
-                    foreach (OwlDotNetApi.IOwlNode node2 in (OwlDotNetApi.OwlCollection)intersectionOfNode)
+                    foreach (OwlDotNetApi.IOwlNode memberNode in (OwlDotNetApi.OwlCollection)intersectionOfNode)
                     {
-                        if (node2.ChildEdges.Count > 1)
+                        if (memberNode.ChildEdges.Count > 1)
                         {
-                            returnString = (returnString == "" ? "" : returnString + "&") + "(" + DetermineExpression(node2) + ")";
+                            returnString = (returnString == "" ? "" : returnString + "&") + "(" + DetermineExpression(memberNode) + ")";
                         }
                         else if (returnString == "")
                         {
-                            returnString = OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
+                            returnString = OntologyDetails.NameSpaces.ConvertToShortNameSpace(memberNode.ID);
                         }
                         else
                         {
-                            returnString = returnString + "&" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
+                            returnString = returnString + "&" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(memberNode.ID);
                         }
                     }
                 }
@@ -95,22 +95,22 @@ namespace MELNORA.Owl.AristotelianOwl
                 if (complementOfNode is OwlDotNetApi.OwlEdgeList)
                 {
                     OwlDotNetApi.OwlEdgeList edgeList = (OwlDotNetApi.OwlEdgeList)complementOfNode;
-                    foreach (OwlDotNetApi.IOwlNode node2 in edgeList)
+                    foreach (OwlDotNetApi.IOwlNode memberNode in edgeList)
                     {
-                        if (node2.ChildEdges.Count > 1)
+                        if (memberNode.ChildEdges.Count > 1)
                         {
-                            returnString = (returnString == "" ? "~(" : returnString + "&~(") + DetermineExpression(node2) + ")";
+                            returnString = (returnString == "" ? "~(" : returnString + "&~(") + DetermineExpression(memberNode) + ")";
                         }
                         else if (returnString == "")
                         {
-                            returnString = "~" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
+                            returnString = "~" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(memberNode.ID);
                         }
                         else
                         {
                             // When the complement is a list of several members, they are rendered
                             // as an intersection of complements. For example, ex:A and ex:B give
                             // "~ex:A&~ex:B".
-                            returnString = returnString + "&~" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(node2.ID);
+                            returnString = returnString + "&~" + OntologyDetails.NameSpaces.ConvertToShortNameSpace(memberNode.ID);
                         }
                     }
                 }
@@ -292,7 +292,7 @@ namespace MELNORA.Owl.AristotelianOwl
             // (owl:Thing), so assigned IDs start at 1.
             OntologyDetails.ClearUriNodeIdPairs();
             
-            int NodeId = 1;
+            int nodeId = 1;
 
             // Subclass and union edges are turned into parent rows or expressions rather than
             // columns. The Process methods use this list, which is why it is kept in a field.
@@ -314,8 +314,8 @@ namespace MELNORA.Owl.AristotelianOwl
                     {
                         // The counter advances only when the URI is newly added, so IDs stay
                         // consecutive even if a URI is seen twice.
-                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, NodeId))
-                            NodeId++;
+                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, nodeId))
+                            nodeId++;
 
                         AristotelianPropertyList aristotelianProperties = GetAristotelianProperties(graphNode);
 
@@ -359,8 +359,8 @@ namespace MELNORA.Owl.AristotelianOwl
                     }
                     else if (types.Contains("matcherOntology:PrimaryEnumeratedClass"))
                     {
-                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, NodeId))
-                            NodeId++;
+                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, nodeId))
+                            nodeId++;
 
                         OwlDotNetApi.IOwlEdgeCollection childEdges = graphNode.ChildEdges;
                         if (childEdges != null)
@@ -387,8 +387,8 @@ namespace MELNORA.Owl.AristotelianOwl
                     }
                     else if (types.Contains("owl:ObjectProperty"))
                     {
-                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, NodeId))
-                            NodeId++;
+                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, nodeId))
+                            nodeId++;
                     }
                 }
             }
@@ -405,9 +405,9 @@ namespace MELNORA.Owl.AristotelianOwl
             }
             returnTable.Columns.Add("NodeURI");
 
-            foreach (string symbol in columnNames)
+            foreach (string columnName in columnNames)
             {
-                returnTable.Columns.Add(symbol);
+                returnTable.Columns.Add(columnName);
             }
 
             return returnTable;
@@ -423,7 +423,7 @@ namespace MELNORA.Owl.AristotelianOwl
 
             List<String> columnNames = new List<string>();
 
-            int NodeId = 1;
+            int nodeId = 1;
             OntologyDetails.ClearUriNodeIdPairs();
 
             excludeColumnNames = new List<string>();
@@ -440,8 +440,8 @@ namespace MELNORA.Owl.AristotelianOwl
                 {
                     if (IsRdfType(graphNode, "matcherOntology:PrimaryEnumeratedClass"))
                     {
-                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, NodeId))
-                            NodeId++;
+                        if (OntologyDetails.AddUriNodeIdPair(graphNode.ID, nodeId))
+                            nodeId++;
                         OwlDotNetApi.IOwlEdgeCollection childEdges = graphNode.ChildEdges;
                         if (childEdges != null)
                         {
@@ -477,9 +477,9 @@ namespace MELNORA.Owl.AristotelianOwl
             }
             returnTable.Columns.Add("NodeURI");
 
-            foreach (string symbol in columnNames)
+            foreach (string columnName in columnNames)
             {
-                returnTable.Columns.Add(symbol);
+                returnTable.Columns.Add(columnName);
             }
 
             return returnTable;
