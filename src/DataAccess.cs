@@ -182,10 +182,10 @@ namespace MELNORA
         // isAutoIncrement changes with every load, including loads of the settings tables.
         // InsertRow then relies on the flag left by the most recent load.
         isAutoIncrement = false;
-        DataTable sd = dbConnection.GetSchema("Indexes");
+        DataTable indexes = dbConnection.GetSchema("Indexes");
         // Single quotes are doubled so that a table name containing a quote still works in the
         // DataTable.Select filter expression.
-        DataRow[] rows = sd.Select("TABLE_NAME = '" + (tablename ?? "").Replace("'", "''") + "' AND PRIMARY_KEY = True");
+        DataRow[] rows = indexes.Select("TABLE_NAME = '" + (tablename ?? "").Replace("'", "''") + "' AND PRIMARY_KEY = True");
         if(rows.Count() > 0)
         {
             string pkName = rows[0]["COLUMN_NAME"].ToString();

@@ -224,9 +224,9 @@ namespace MELNORA.Owl.Skos
             // Reads the column mapped to skos:ID, which the reader names SkosNodeID.
             string skosIdColumnName = SkosDetails.GetFirstColumnForSkosField("skos:ID").Text;
             // Sorting by concept ID gives a stable output order no matter how the tree was built.
-            treeSorted.Sort(delegate (DataNode firstPair, DataNode nextPair)
+            treeSorted.Sort(delegate (DataNode firstNode, DataNode nextNode)
             {
-                return firstPair.CompareTo(nextPair, skosIdColumnName);
+                return firstNode.CompareTo(nextNode, skosIdColumnName);
             }
             );
 
