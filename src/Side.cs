@@ -41,9 +41,7 @@ namespace MELNORA
         {
             get
             {
-                bool ret = false;
-                if (this.RadGridView.Rows.Count > 0) ret = true;
-                return ret;
+                return this.RadGridView.Rows.Count > 0;
             }
         }
 
@@ -109,13 +107,13 @@ namespace MELNORA
                 byte[] buffer = new byte[Convert.ToInt32(stream.Length)];
                 stream.Read(buffer, 0, buffer.Length);
 
-                // Convert the byte array to a string, even though thisST conversion does
+                // Convert the byte array to a string, even though this conversion does
                 // not always work well for serializing byte data via XML, this does work in this case.
-                string bufferSt = Utils.ByteArrayToString(buffer);
+                string layout = Utils.ByteArrayToString(buffer);
 
                 // Set the grid layout for this table.  This should be serializable, but since we are
                 // dealing with byte streams, we must first convert back to byte arrays.
-                DataAccess.SetProperty("GridLayout", Utils.ByteArrayToString(buffer));
+                DataAccess.SetProperty("GridLayout", layout);
 
                 // Now return back to the original mode, so the condition of the screen is as it was before.
                 if (FitToWidthMode)

@@ -170,8 +170,7 @@ namespace MELNORA
 
         public static bool ValidateDataTable(System.Data.DataTable datatable)
         {
-            bool allok = true;
-            return allok;
+            return true;
         }
 
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
-using System.IO;
 
 using MELNORA.DataNodes;
 
@@ -160,10 +159,6 @@ namespace MELNORA.Owl.AristotelianOwl
             // compared against raw node and edge IDs below.
             string owlNameSpaceUri = OntologyDetails.NameSpaces.GetNameSpaceUri("owl").AbsoluteUri;
             string rdfNameSpaceUri = OntologyDetails.NameSpaces.GetNameSpaceUri("rdf").AbsoluteUri;
-
-            string directoryName = Path.GetDirectoryName(filename);
-            List<String> fileList = new List<string>();
-            fileList.Add(filename);
 
             // This block only writes each object property's range, label and functional flag to
             // the console. It does not change the table.
