@@ -14,8 +14,8 @@ namespace MELNORA
 {
     /// <summary>
     /// The main window: two panes side by side, each showing one table of a database file. Each
-    /// menu item gathers its input and calls one of the job methods below, which act on a pane
-    /// by its index (Side.Left or Side.Right); a job that fails shows its message.
+    /// menu item gathers its input and calls one of the public methods below, which act on a pane
+    /// by its index (Side.Left or Side.Right); an action that fails shows its message.
     /// </summary>
     public class Form1 : Form
     {
@@ -187,7 +187,7 @@ namespace MELNORA
             return menu;
         }
 
-        // The jobs
+        // What the menu items do
 
         public void OpenDatabase(int index, string fileName)
         {
@@ -510,20 +510,20 @@ namespace MELNORA
         }
 
         /// <summary>
-        /// Shows a job's message or error.
+        /// Shows an action's message or error.
         /// </summary>
         protected virtual void ShowMessage(string text)
         {
             MessageBox.Show(this, text, "MELNORA");
         }
 
-        // The jobs' parts
+        // Helpers
 
-        private void run(Action job)
+        private void run(Action action)
         {
             try
             {
-                job();
+                action();
             }
             catch (Exception ex)
             {
